@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Zalvotia.Ics.Blend.Clients;
+using Zalvotia.Ics.Blend.Enums;
 using Zalvotia.Ics.Blend.Localization;
 using Zalvotia.Ics.Blend.Records;
 using Zalvotia.Ics.MessageNumber.Toolbars;
@@ -41,7 +42,7 @@ public class BlendMessageNumberAppServiceContributor : IMessageNumberAppServiceC
         if (await AuthorizationService.IsGrantedAsync("Blend.ViewAlert"))
         {
             var query = (await _repository.GetQueryableAsync()).Where(x => !x.IsClosed);
-            query = query.Where(x => x.State != BlendState.Aprobado);
+            query = query.Where(x => x.State != BlendRecordState.Wight);
             count = await _repository.AsyncExecuter.CountAsync(query);
         }
 

@@ -1,8 +1,6 @@
 using AutoMapper;
 using AutoMapper.Internal.Mappers;
 using Zalvotia.Ics.Blend.Records.Dtos;
-using Zalvotia.Ics.Blend.Records.RecordParms;
-using Zalvotia.Ics.Blend.Records.RecordStatuss;
 using Microsoft.AspNetCore.Authorization;
 using System;
 using System.Collections.Generic;

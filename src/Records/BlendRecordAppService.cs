@@ -4,6 +4,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Zalvotia.Ics.Blend.Clients;
+using Zalvotia.Ics.Blend.Enums;
 using Zalvotia.Ics.Blend.Records.Dtos;
 using Microsoft.AspNetCore.Authorization;
 using Volo.Abp;
@@ -45,17 +46,17 @@ public class BlendRecordAppService : ReadOnlyAppService<BlendRecord, BlendRecord
        // for.
        if (!isAllowed)
        {
-           query = query.Where(x => x.State == BlendState.Normal);
+           query = query.Where(x => x.State == BlendRecordState.Wight);
        }
        
        //过滤条件
        return query.WhereIf(!string.IsNullOrWhiteSpace(input.DeviceNo),x=>x.DeviceNo==input.DeviceNo)
                    .WhereIf(input.BeginDate>DateTime.MinValue,x=>x.ProdTimE>=input.BeginDate)
-                   .WhereIf(input.BeginDate>DateTime.MinValue,x=>x.ProdTimE<input.EndDate.AddDays(1))
+                   .WhereIf(input.EndDate>DateTime.MinValue,x=>x.ProdTimE<input.EndDate.AddDays(1))
                    .WhereIf(input.StartTime.HasValue,x=>x.ProdTimE>=input.StartTime.Value)
                    .WhereIf(input.EndTime.HasValue,x=>x.ProdTimE<input.EndTime.Value)       //日期
                    .WhereIf(input.IsClosed.HasValue,x=>x.IsClosed==input.IsClosed.Value)     //已关闭
-                   .WhereIf(input.OnlyAlert,x=>x.State!=BlendState.Normal)                                 //报警
+                   .WhereIf(input.OnlyAlert,x=>x.State!=BlendRecordState.Wight)                                 //报警
                    .WhereIf(input.State.HasValue,x=>x.State==input.State)                   //状态  
                    .WhereIf(!string.IsNullOrEmpty(input.BetLev),x=>x.BetLev==input.BetLev)  //标号
                    .WhereIf(!string.IsNullOrEmpty(input.Recipe),x=>x.Recipe.Contains(input.Recipe))  //配方
@@ -191,7 +192,7 @@ public class BlendRecordAppService : ReadOnlyAppService<BlendRecord, BlendRecord
         // for such users.
         if (!isAllowed)
         {
-            query = query.Where(x => x.State == BlendState.Normal);
+            query = query.Where(x => x.State == BlendRecordState.Wight);
         }
         
         List<BlendCountReportDto> res = new List<BlendCountReportDto>();
@@ -210,8 +211,8 @@ public class BlendRecordAppService : ReadOnlyAppService<BlendRecord, BlendRecord
             var item = new BlendCountReportDto()
             {
                 Day = tempTime,
-                QualifiedCount = await _clientRepository.AsyncExecuter.CountAsync(tempQuery.Where(x=>x.State==BlendState.Normal)),
-                UnQualifiedCount = await _clientRepository.AsyncExecuter.CountAsync(tempQuery.Where(x=>x.State>BlendState.Normal))
+                QualifiedCount = await _clientRepository.AsyncExecuter.CountAsync(tempQuery.Where(x=>x.State==BlendRecordState.Wight)),
+                UnQualifiedCount = await _clientRepository.AsyncExecuter.CountAsync(tempQuery.Where(x=>x.State>BlendRecordState.Wight))
             };
             
             // Count is the sum of the two buckets only. A state below Normal is counted in neither
@@ -243,7 +244,7 @@ public class BlendRecordAppService : ReadOnlyAppService<BlendRecord, BlendRecord
        
         if (!isAllowed)
         {
-            query = query.Where(x => x.State == BlendState.Normal);
+            query = query.Where(x => x.State == BlendRecordState.Wight);
         }
         
         List<BlendProdMeteReportDto> dtos = new List<BlendProdMeteReportDto>();

@@ -1,0 +1,9 @@
+namespace Zalvotia.Ics.Blend.Enums;
+
+public enum BlendRecordState
+{
+    Wight,
+    Yellow,
+    Orange,
+    Red
+}

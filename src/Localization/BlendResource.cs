@@ -1,0 +1,3 @@
+namespace Zalvotia.Ics.Blend.Localization;
+
+public class BlendResource;
