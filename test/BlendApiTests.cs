@@ -267,5 +267,10 @@ public class BlendApiTests : IDisposable
         var forbidden = await Send(HttpMethod.Get, "blend-client", roles: "viewer");
         Assert.Equal(HttpStatusCode.Forbidden, forbidden.StatusCode);
         Assert.Contains("Blend.BlendClient", (await forbidden.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("error").GetProperty("message").GetString());
+        foreach (var url in new[] { "blend-client/all-list", "blend-month-plan/last", "blend-month-plan/report-list",
+                     "blend-record/count-report-list", "blend-record/prod-mete-report-list" })
+        {
+            Assert.Equal(HttpStatusCode.Forbidden, (await Send(HttpMethod.Get, url, roles: "nobody")).StatusCode);
+        }
     }
 }

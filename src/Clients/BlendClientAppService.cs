@@ -54,6 +54,7 @@ public class BlendClientAppService : CrudAppService<BlendClient, BlendClientDto,
     }
     public virtual async Task<ListResultDto<BlendClientDto>> GetAllListAsync()
     {
+        await CheckGetListPolicyAsync();
         var entities = await _repository.GetListAsync();
         return new ListResultDto<BlendClientDto>(
             await MapToGetListOutputDtosAsync(entities)

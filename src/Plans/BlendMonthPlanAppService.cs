@@ -69,6 +69,7 @@ public class BlendMonthPlanAppService : CrudAppService<
     /// </summary>
     public virtual async Task<BlendMonthPlanDto> GetLastAsync()
     {
+        await CheckPolicyAsync(GetPolicyName);
         var queryable = await ReadOnlyRepository.GetQueryableAsync();
         var query = queryable.OrderByDescending(_ => _.Monthly);
         var entity = await AsyncExecuter
@@ -82,6 +83,7 @@ public class BlendMonthPlanAppService : CrudAppService<
 
     public virtual async Task<ListResultDto<BlendMonthPlanReportDto>> GetReportListAsync()
     {
+        await CheckGetListPolicyAsync();
         // Every group is listed, even those without a plan or any output.
         var lastPlanDto = await GetLastAsync();
         var groupList = await GroupRepository.GetListAsync();

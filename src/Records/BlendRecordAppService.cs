@@ -175,6 +175,8 @@ public class BlendRecordAppService : ReadOnlyAppService<BlendRecord, BlendRecord
 
     public virtual async Task<List<BlendCountReportDto>> GetCountReportListAsync()
     {
+        await CheckGetListPolicyAsync();
+
         DateTime beginTime = DateTime.Today.AddMonths(-1);
 
         var endTime = DateTime.Today.AddDays(1);
@@ -230,6 +232,8 @@ public class BlendRecordAppService : ReadOnlyAppService<BlendRecord, BlendRecord
     
     public virtual async Task<ListResultDto<BlendProdMeteReportDto>> GetProdMeteReportListAsync()
     {
+        await CheckGetListPolicyAsync();
+
         DateTime beginTime = DateTime.Today.AddMonths(-1);
 
         var endTime = DateTime.Today.AddDays(1);
