@@ -83,7 +83,6 @@ public class BlendMonthPlanAppService : CrudAppService<
 
     public virtual async Task<ListResultDto<BlendMonthPlanReportDto>> GetReportListAsync()
     {
-        await CheckGetListPolicyAsync();
         // Every group is listed, even those without a plan or any output.
         var lastPlanDto = await GetLastAsync();
         var groupList = await GroupRepository.GetListAsync();
