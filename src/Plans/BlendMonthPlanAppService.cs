@@ -98,7 +98,6 @@ public class BlendMonthPlanAppService : CrudAppService<
 
         var qR = await RecordRepository.GetQueryableAsync();
         var qC = await ClientRepository.GetQueryableAsync();
-        var qG = await GroupRepository.GetQueryableAsync();
 
 
         // This is an inner join on DeviceNo, so records whose device matches no client never count
