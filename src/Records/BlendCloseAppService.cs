@@ -52,11 +52,11 @@ public class BlendCloseAppService : CrudAppService<BlendClose, BlendCloseDto, Gu
         // RecordId and ServerTime are overwritten from the server side, whatever the caller sent.
         input.RecordId = record.Id;
         input.ServerTime = DateTime.Now;
-        var _query = await _repository.GetQueryableAsync();
+        var closeQuery = await _repository.GetQueryableAsync();
 
         // At most one close entry is kept per record and close type: a repeated close for the same
         // type updates it instead of adding another.
-        BlendClose? entity = await _repository.AsyncExecuter.FirstOrDefaultAsync(_query.Where(x => x.RecordId == input.RecordId && x.CloseType == input.CloseType));
+        BlendClose? entity = await _repository.AsyncExecuter.FirstOrDefaultAsync(closeQuery.Where(x => x.RecordId == input.RecordId && x.CloseType == input.CloseType));
         if (entity == null)
         {
             return await base.CreateAsync(input);

@@ -32,11 +32,11 @@ namespace Zalvotia.Ics.Blend.Records
         [Authorize("Blend.BlendRecord")]
         public virtual async Task<List<BlendDetailDto>> GetAllListAsync(Guid recordId)
         {
-            var querys = await _repository.GetQueryableAsync();
+            var query = await _repository.GetQueryableAsync();
             // Returns every line of the record unpaged, ordered by Material; an unknown recordId
             // yields an empty list.
             var list = await _repository.AsyncExecuter.ToListAsync(
-                querys.Where(x => x.RecordId == recordId).OrderBy(x => x.Material));
+                query.Where(x => x.RecordId == recordId).OrderBy(x => x.Material));
             return ObjectMapper.Map<List<BlendDetail>, List<BlendDetailDto>>(list);
         }
 
