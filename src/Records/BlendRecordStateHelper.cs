@@ -19,9 +19,9 @@ namespace Zalvotia.Ics.Blend.Records
                 detail.Ratio2 = client.ValueZ;
                 detail.Ratio3 = client.ValueG;
             }
-            // Deviation is relative to the actual weight, in percent with two decimals, truncated
-            // toward zero. Example: plan 95, fact 100 gives 500000/100 = 5000, so Ratio is 50 (not
-            // 5); a zero actual weight yields 0.
+            // Deviation is relative to the actual weight, in percent with two decimals, rounded
+            // half to even. Example: plan 95, fact 100 gives 50000/100 = 500, so Ratio is 5; a zero
+            // actual weight yields 0.
             detail.Ratio = detail.FactAmnt == 0 ? 0 : Convert.ToInt32(((detail.FactAmnt - detail.PlanAmnt) * 10000) / detail.FactAmnt) / 100d;
             // Without a positive first band the material's State is left unchanged.
             if (detail.Ratio1 > 0 )
